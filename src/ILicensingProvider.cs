@@ -1,4 +1,5 @@
 using AutomationMachine.Data.Licensing;
+using AutomationMachine.Licensing.AMLicenseReader.LicensingEntities;
 
 namespace AutomationMachine.Licensing.AMLicenseReader
 {

@@ -6,6 +6,7 @@ namespace AutomationMachine.Licensing.AMLicenseReader
 
 	using AutomationMachine.Data;
 	using AutomationMachine.Data.Licensing;
+	using AutomationMachine.Licensing.AMLicenseReader.LicensingEntities;
 	using AutomationMachine.Licensing.AMLicenseReader.Backwards;
 	using AutomationMachine.Licensing.AMLicenseReader.Exceptions;
 
@@ -65,7 +66,7 @@ namespace AutomationMachine.Licensing.AMLicenseReader
 
 			int graceperiod = this.GetCurrentGracePeriod();
 
-			DateTime expirationTime = creationTime.AddDays(graceperiod);
+			DateTime expirationTime = creationTime.AddDays(GracePeriod);
 
 			if (licenseInfo.Status == LicenseStatus.NotLicensed &&
 				graceperiod > 0 && graceperiod <= GracePeriod)

@@ -3,6 +3,7 @@ namespace AutomationMachine.Licensing.AMLicenseReader
 	using System.Runtime.Serialization.Formatters.Binary;
 
 	using AutomationMachine.Data.Licensing;
+	using AutomationMachine.Licensing.AMLicenseReader.LicensingEntities;
 	using AutomationMachine.Licensing.AMLicenseReader.Backwards;
 	using AutomationMachine.Licensing.AMLicenseReader.Exceptions;
 	using AutomationMachine.Serialization;

@@ -8,6 +8,7 @@ namespace AutomationMachine.Licensing.AMLicenseReader {
 
 	using AutomationMachine.Data;
 	using AutomationMachine.Data.Licensing;
+	using AutomationMachine.Licensing.AMLicenseReader.LicensingEntities;
 
 	internal class LicensingBackwards : ILicensingProvider
 	{

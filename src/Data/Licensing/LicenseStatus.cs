@@ -1,0 +1,11 @@
+namespace AutomationMachine.Data.Licensing
+{
+	public enum LicenseStatus
+	{
+		NotLicensed,
+		InvalidLicense,
+		ExpiredLicense,
+		UnlicensedDomain,
+		FullLicensed
+	}
+}

@@ -1,0 +1,7 @@
+namespace AutomationMachine.Licensing.AMLicenseReader.LicensingEntities
+{
+	public enum Edition
+	{
+		EnterpriseFull
+	}
+}
