@@ -265,11 +265,11 @@ namespace AutomationMachine.Licensing.AMLicenseReader
 		{
 			FileInfo licenseFile = new FileInfo(licensePath);
 
-			string sqlLicenseFolder = string.Format(@"{0}", this.AMFileShare);
+			string shareLicenseFolder = string.Format(@"{0}", this.AMFileShare);
 			string fileName = Path.GetFileNameWithoutExtension(licenseFile.Name);
 			string fileExtension = licenseFile.Extension;
 
-			string sqlLicensePath = Path.Combine(sqlLicenseFolder, licenseFile.Name);
+			string shareLicensePath = Path.Combine(shareLicenseFolder, licenseFile.Name);
 
 			LicenseInfo newLicense = this.ReadLicense(licensePath);
 			if (newLicense.Status == LicenseStatus.FullLicensed)
@@ -279,23 +279,23 @@ namespace AutomationMachine.Licensing.AMLicenseReader
 					// No need to re-apply license
 					return;
 				}
-				if (!string.Equals(Path.GetFullPath(sqlLicenseFolder), Path.GetDirectoryName(Path.GetFullPath(licensePath)), StringComparison.OrdinalIgnoreCase))
+				if (!string.Equals(Path.GetFullPath(shareLicenseFolder), Path.GetDirectoryName(Path.GetFullPath(licensePath)), StringComparison.OrdinalIgnoreCase))
 				{
-					FileInfo file = new FileInfo(sqlLicensePath);
+					FileInfo file = new FileInfo(shareLicensePath);
 
 					int counter = 0;
 					while (file.Exists)
 					{
 						counter++;
 						var counterPad = string.Format(" ({0})", counter);
-						file = new FileInfo(Path.Combine(sqlLicenseFolder, fileName + counterPad + fileExtension));
+						file = new FileInfo(Path.Combine(shareLicenseFolder, fileName + counterPad + fileExtension));
 					}
-					sqlLicensePath = file.FullName;
+					shareLicensePath = file.FullName;
 
-					File.Copy(licensePath, sqlLicensePath);
+					File.Copy(licensePath, shareLicensePath);
 					this.License = newLicense;
 				}
-				this.StoreLicensePath(sqlLicensePath);
+				this.StoreLicensePath(shareLicensePath);
 			}
 			else
 			{
@@ -311,10 +311,10 @@ namespace AutomationMachine.Licensing.AMLicenseReader
 		/// </param>
 		private void StoreLicensePath(string licensePath)
 		{
-			var replaceSqlRegex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape($@"{AMFileShare}"),
+			var replaceShareRegex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape($@"{AMFileShare}"),
 			System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
-			string savedLicensePath = replaceSqlRegex.Replace(licensePath, "", 1).TrimStart(Path.DirectorySeparatorChar);
+			string savedLicensePath = replaceShareRegex.Replace(licensePath, "", 1).TrimStart(Path.DirectorySeparatorChar);
 			string configFilePath = string.Format(@"{0}\config.xml", this.AMFileShare);
 
 			var doc = AutomationMachine.Data.XmlUtilities.GetNewOrExistingDocument(configFilePath, "Configuration");
