@@ -265,7 +265,7 @@ namespace AutomationMachine.Licensing.AMLicenseReader
 		{
 			FileInfo licenseFile = new FileInfo(licensePath);
 
-			string shareLicenseFolder = string.Format(@"{0}", this.AMFileShare);
+			string shareLicenseFolder = this.AMFileShare;
 			string fileName = Path.GetFileNameWithoutExtension(licenseFile.Name);
 			string fileExtension = licenseFile.Extension;
 
@@ -311,7 +311,7 @@ namespace AutomationMachine.Licensing.AMLicenseReader
 		/// </param>
 		private void StoreLicensePath(string licensePath)
 		{
-			var replaceShareRegex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape($@"{AMFileShare}"),
+			var replaceShareRegex = new System.Text.RegularExpressions.Regex(System.Text.RegularExpressions.Regex.Escape(this.AMFileShare),
 			System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
 			string savedLicensePath = replaceShareRegex.Replace(licensePath, "", 1).TrimStart(Path.DirectorySeparatorChar);
