@@ -39,8 +39,7 @@ namespace AutomationMachine.Licensing.AMLicenseReader
 			string licensePath = LicensingUtilities.GetLicensePath(this.AMFileShare);
 			if (this.License != null)
 			{
-				string localLicensePath = this.License.Path;
-				if (licensePath.Equals(localLicensePath))
+				if (licensePath.Equals(this.License.Path))
 				{
 					return this.License;
 				}
